@@ -647,9 +647,7 @@ public class Chr : MonoBehaviour, IActionSender
     float hp = CurrentHP;
 
     this.CurrentHP -= damage;
-    // Death only triggers once HP goes strictly below zero; a hit that leaves exactly 0 keeps the
-    // character alive.
-    if (this.CurrentHP < 0)
+    if (this.CurrentHP <= 0)
     {
       this.CurrentHP = 0;
       _Ded(sender, actor, false);
@@ -1117,8 +1115,8 @@ public class Chr : MonoBehaviour, IActionSender
       }
       else
       {
-        var prev = _ChangeShaderHistory[_ChangeShaderHistory.Count - 1];
         _ChangeShaderHistory.RemoveAt(_ChangeShaderHistory.Count - 1);
+        var prev = _ChangeShaderHistory[_ChangeShaderHistory.Count - 1];
         shaderName = prev.ShaderName;
         color = prev.Color;
       }

@@ -35,7 +35,7 @@ namespace Bullets
 			_Timer += -add;
 		}
 
-		private void _Init( Characters.Chr chr, BulletInfo info, float dir, float dist, IActionSender actor )
+		private void _Init( Chr chr, BulletInfo info, float dir, float dist, IActionSender actor )
 		{
 			_Action = new ActionController( this );
 			_Chr = chr;

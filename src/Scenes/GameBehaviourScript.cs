@@ -12,6 +12,7 @@ using Sound;
 using XBehaviour;
 using System;
 using Scenes.Bases;
+using Effect = MELLAZO.Effect;
 
 namespace Scenes
 {
@@ -111,7 +112,7 @@ namespace Scenes
 
             AttributeValue.AttrType equipAttrType = DataManager.GetCurrentStageAttrType();
             uint equipLv = DataManager.Player.Status.Lv;
-            if (equipAttrType != AttributeValue.AttrType.Physical)
+            if (equipAttrType != AttributeValue.AttrType.Phy)
             {
                 // On non-physical stages the level cap passed to GetRandomEquip is lifted to
                 // uint.MaxValue instead of the player's level.
@@ -644,12 +645,11 @@ namespace Scenes
 
         public static void ComboBonus(int comboCount)
         {
-            // The label shows ten times the combo count, but only comboCount souls are added.
             GUIHelper.GetObj<UILabel>("battle/combo/combo_bonus/num_text").text = (comboCount * 10).ToString();
             Animation anim = GUIHelper.GetObj("battle/combo/combo_bonus").GetComponent<Animation>();
             anim["battle_combo_bonus"].time = 0;
             anim.Play("battle_combo_bonus");
-            DataManager.Player.SoulCount.Add(comboCount);
+            DataManager.Player.SoulCount.Add(comboCount * 10);
             UpdateSoul();
             SoundController.EffPlay("apply");
         }
