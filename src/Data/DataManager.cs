@@ -382,7 +382,6 @@ namespace Data
             var map = rows[stage % rows.Count];
             var info = new MapInfo
             {
-                Key = map["Key"],
                 SceneName = map["SceneName"],
                 Attr = (AttributeValue.AttrType)System.Enum.Parse(typeof(AttributeValue.AttrType), map["Attr"])
             };

@@ -4,7 +4,6 @@ namespace Data
 {
     public class MapInfo
     {
-        public string Key;
         public string SceneName;
         public AttributeValue.AttrType Attr;
         // One array of chr ids per wave.

@@ -80,8 +80,14 @@ namespace Characters.Action
                 entry.Time += UnityEngine.Time.deltaTime * speed;
             }
             _IsUpdating = true;
-            _RunDue();
-            _IsUpdating = false;
+            try
+            {
+                _RunDue();
+            }
+            finally
+            {
+                _IsUpdating = false;
+            }
             if (_Entries == null)
             {
                 return;
@@ -171,8 +177,10 @@ namespace Characters.Action
                 chr.AddStatusAddEff(a[0]);
                 break;
             case "SetDir":
-                // Turns the owner toward the sender (e.g. the attacker); works as the last step left.
-                Vector3 dir = sender.GetGameObject().transform.position - chr.transform.position;
+                // Turns the owner toward the sender (e.g. the attacker) if it is still there; works
+                // as the last step left.
+                GameObject from = sender.GetGameObject();
+                Vector3 dir = from == null ? Vector3.zero : from.transform.position - chr.transform.position;
                 dir.y = 0;
                 if (dir != Vector3.zero)
                 {
