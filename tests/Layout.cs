@@ -132,24 +132,7 @@ ui/skill_tree/root/icons/line2/item3/icon UISprite BT
 ui/skill_tree/root/icons/line2/item3/back UISprite
 ui/skill_tree/root/icons/line2/item3/selected UISprite
 ui/result
-ui/result/inventory InventoryScript Animation(clips=inventory:2:Once:_OnInit@0.1:OnStop@0.5:_OnComplete@1.9) !
-ui/result/inventory/equip_light
-ui/result/inventory/equip_light/equip_title UILabel
-ui/result/inventory/equip_light/equip UISprite
-ui/result/inventory/bottom_bar
-ui/result/inventory/bottom_bar/Particle_equip
-ui/result/inventory/bottom_bar/Particle_drop
-ui/result/inventory/bottom_bar/button_drop BT
-ui/result/inventory/bottom_bar/button_equip BT
-ui/result/inventory/status_table UITable
-ui/result/inventory/status_table/status0
-ui/result/inventory/status_table/status0/LabelTitle UILabel
-ui/result/inventory/status_table/status0/LabelValue UILabel
-ui/result/inventory/status_not_diff
-ui/result/inventory/status_not_diff/status
-ui/result/inventory/status_not_diff/status/LabelValue UILabel
-world
-world/player_pos";
+" + INVENTORY;
 
     public const string BATTLE = @"
 ui GameBehaviourScript Animation(playAutomatically=false,clips=battle_msgbox_show:0.3;battle_msgbox_hide:0.3;battle_game_over:1)
@@ -207,7 +190,10 @@ ui/result/levelup/bar_back UISlider
 ui/result/levelup/bar_back/exp_text UILabel
 ui/result/levelup/lv_circle
 ui/result/levelup/lv_circle/Label UILabel
-ui/result/inventory InventoryScript Animation(clips=inventory:2:Once:_OnInit@0.1:OnStop@0.5:_OnComplete@1.9) !
+" + INVENTORY;
+
+    // The found item against the worn one, in home's chest and in the battle result.
+    const string INVENTORY = @"ui/result/inventory InventoryScript Animation(clips=inventory:2:Once:_OnInit@0.1:OnStop@0.5:_OnComplete@1.9) !
 ui/result/inventory/equip_light
 ui/result/inventory/equip_light/equip_title UILabel
 ui/result/inventory/equip_light/equip UISprite
@@ -243,7 +229,7 @@ map/bottom_point @0;-20;0";
     public static void Reset(bool newGame = true)
     {
         Host.Reset();
-        string save = Path.Combine(Path.GetTempPath(), "game-tests-save");
+        string save = Path.Combine(Path.GetTempPath(), "game-tests-save-" + Environment.ProcessId);
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", save);
         if (Directory.Exists(save))
         {
@@ -258,6 +244,7 @@ map/bottom_point @0;-20;0";
         {
             _Build("cam Camera #MainCamera", "Main Camera");
             _Build(HOME);
+            _Build("world\nworld/player_pos");
         });
         SceneManager.Register("battle", () =>
         {

@@ -937,7 +937,7 @@ namespace Scenes
 
             // Reapplies the status and moves the player to p1, overriding the random point used
             // above.
-            ChrInit(GameVar.Player, GameVar.Player.Status, false);
+            ChrInit(GameVar.Player, DataManager.Player.Status, false);
 
             // プレイヤーステータスの名前を持っているGUIをアタッチ
             var status_ui = GUIHelper.GetObj("battle/status").GetComponent<Gui3dPosBehaviour>();

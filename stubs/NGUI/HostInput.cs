@@ -48,6 +48,7 @@ namespace UnityEngine
             UICamera.fallThrough = null;
             UICamera._List.Clear();
             Advertisements.Advertisement.TestAnswer = null;
+            Advertisements.Advertisement._Answer = null;
             Purchasing.Store.TestPaid = false;
             Purchasing.Store.TestPrice = null;
         }

@@ -71,6 +71,7 @@ public static partial class Host
             Time.deltaTime = dt * Time.timeScale;
             _Time += Time.deltaTime;
             _RealTime += dt;
+            Advertisements.Advertisement._Deliver();
             _Starts();
             _Each("FixedUpdate");
             Physics._Step();

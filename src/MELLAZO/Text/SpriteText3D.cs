@@ -169,7 +169,7 @@ namespace MELLAZO.Text
 				// Line breaks are fixed here from str. SetText must keep '\n' at the same indices
 				// or glyphs land on the wrong row.
 				if (str != null && i < str.Length && str[i] == '\n') {
-					pos_x = -w + pos_start;
+					pos_x = w + pos_start;
 					pos_y -= h * 2f;
 				}
 			}
