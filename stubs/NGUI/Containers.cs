@@ -3,21 +3,15 @@ using UnityEngine;
 
 public class UIGrid : MonoBehaviour
 {
-    public int RepositionCount;
-
     public void Reposition()
     {
-        RepositionCount++;
     }
 }
 
 public class UITable : MonoBehaviour
 {
-    public int RepositionCount;
-
     public void Reposition()
     {
-        RepositionCount++;
     }
 }
 

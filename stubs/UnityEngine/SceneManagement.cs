@@ -21,7 +21,6 @@ public struct Scene
 
     public string name => _Data?.Name;
     public bool isLoaded => _Data != null && _Data.Loaded;
-    public bool IsValid() => isLoaded;
 
     public GameObject[] GetRootGameObjects()
     {

@@ -1,10 +1,9 @@
 // Stand-in for Unity's Transform: the parent/child hierarchy and local/world position, rotation, scale.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine;
 
-public class Transform : Component, IEnumerable
+public class Transform : Component
 {
     internal Transform _Parent;
     internal readonly List<Transform> _Children = new();
@@ -113,6 +112,4 @@ public class Transform : Component, IEnumerable
         }
         return t;
     }
-
-    public IEnumerator GetEnumerator() => _Children.ToArray().GetEnumerator();
 }
