@@ -30,11 +30,11 @@ namespace Bullets
         public BulletInfo(Dictionary<string, string> row)
         {
             Key = row["Key"];
-            Speed = ActionElement.ToFloat(row["Speed"]);
-            Radius = ActionElement.ToFloat(row["Radius"]);
-            Time = ActionElement.ToFloat(row["Time"]);
-            UpdateTime = ActionElement.ToFloat(row["UpdateTime"]);
-            HitTimer = ActionElement.ToFloat(row["HitTimer"]);
+            Speed = DataManager.ToFloat(row["Speed"]);
+            Radius = DataManager.ToFloat(row["Radius"]);
+            Time = DataManager.ToFloat(row["Time"]);
+            UpdateTime = DataManager.ToFloat(row["UpdateTime"]);
+            HitTimer = DataManager.ToFloat(row["HitTimer"]);
             IsAttach = row["IsAttach"] == "1";
             IsNoDamge = row["IsNoDamge"] == "1";
             IsTargetAlly = row["IsTargetAlly"] == "1";

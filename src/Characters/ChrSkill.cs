@@ -55,8 +55,8 @@ namespace Characters
             return new Skill
             {
                 Actions = ActionElement.Load(row["Actions"]),
-                CoolTime = ActionElement.ToFloat(row["CoolTime"]),
-                MP = ActionElement.ToFloat(row["MP"])
+                CoolTime = DataManager.ToFloat(row["CoolTime"]),
+                MP = DataManager.ToFloat(row["MP"])
             };
         }
 

@@ -25,7 +25,7 @@ namespace Characters
                     continue;
                 }
                 bone.AddComponent<Rigidbody>();
-                bone.AddComponent<SphereCollider>().radius = Action.ActionElement.ToFloat(cells[1]);
+                bone.AddComponent<SphereCollider>().radius = Data.DataManager.ToFloat(cells[1]);
             }
         }
     }

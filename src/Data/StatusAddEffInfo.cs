@@ -21,9 +21,9 @@ namespace Data
         {
             Key = row["Key"];
             Priority = int.Parse(row["Priority"]);
-            Time = ActionElement.ToFloat(row["Time"]);
-            Atk = ActionElement.ToFloat(row["Atk"]);
-            Def = ActionElement.ToFloat(row["Def"]);
+            Time = DataManager.ToFloat(row["Time"]);
+            Atk = DataManager.ToFloat(row["Atk"]);
+            Def = DataManager.ToFloat(row["Def"]);
             Start = ActionElement.Load(row["Start"]);
             End = ActionElement.Load(row["End"]);
         }

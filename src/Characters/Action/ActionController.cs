@@ -217,7 +217,7 @@ namespace Characters.Action
 
         static float _F(string[] args, int index, float fill)
         {
-            return index < args.Length ? ActionElement.ToFloat(args[index]) : fill;
+            return index < args.Length ? Data.DataManager.ToFloat(args[index]) : fill;
         }
 
         static Vector3 _Vec(string[] args, int start)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using Data;
 
 namespace Characters.Action
@@ -36,17 +35,12 @@ namespace Characters.Action
                 }
                 queue.Add(new ActionElement
                 {
-                    Time = ToFloat(row["Time"]),
+                    Time = DataManager.ToFloat(row["Time"]),
                     Type = row["Type"],
                     Args = row["Args"].Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries)
                 });
             }
             return queue;
-        }
-
-        public static float ToFloat(string text)
-        {
-            return float.Parse(text, CultureInfo.InvariantCulture);
         }
     }
 }
