@@ -261,6 +261,7 @@ public class BattleTests
         Assert.True(GUIHelper.GetObj<UISprite>("battle/ded_screen").enabled);
         Assert.True(ContinueOffered());
         // No ad ready.
+        Advertisement.TestAnswer = null;
         Assert.True(Layout.Click("msgbox/ok_bt"));
         Assert.Equal(MsgLib.Get("home/ads_failed"), Text("msgbox/text"));
         Assert.True(Layout.Click("msgbox/ok_bt"));
@@ -322,7 +323,7 @@ public class BattleTests
         int souls = DataManager.Player.SoulCount.Get();
         int got = GameVar.GetSoulCount.Get();
         string offer = string.Format(MsgLib.Get("battle/result_soul_bonus"), got, got * 2);
-        Assert.True(Host.RunUntil(() => Text("msgbox/text") == offer && UICamera.list[0].useMouse, 4));
+        Assert.True(Host.RunUntil(() => Text("msgbox/text") == offer && Shown("msgbox") && UICamera.list[0].useMouse, 4));
         Assert.True(Layout.Click("msgbox/ok_bt"));
         Assert.True(Host.RunUntil(() => SceneManager.LoadedLog.Contains("home"), 4));
         DataManager.LoadGame();

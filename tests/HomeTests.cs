@@ -20,7 +20,6 @@ public class HomeTests
         setup?.Invoke();
         Layout.Load("home");
         Host.Run(0.6f);
-        GUIHelper.GetObj("start_game").SetActive(false);
     }
 
     static bool Shown(string path)
@@ -43,7 +42,6 @@ public class HomeTests
     static void OpenStartPanel()
     {
         Assert.True(Layout.Click("home/start_game_bt"));
-        GUIHelper.GetObj("start_game").SetActive(true);
         Host.Run(0.4f);
     }
 
@@ -114,6 +112,7 @@ public class HomeTests
         Assert.True(Layout.Click("start_game/colosseum_bt"));
         Assert.True(Playing("buy_soul", "home_buy_soul_show"));
         Assert.Equal(5000, DataManager.Player.SoulCount.Get());
+        Host.Frame();
         Assert.True(Layout.Click("buy_soul/buy_soul_window/buy_soul_close_bt"));
         Assert.True(Layout.Click("start_game/back_bt"));
         Assert.True(Playing(null, "home_start_game_hide"));
@@ -133,6 +132,7 @@ public class HomeTests
         });
         Assert.True(Layout.Click("home/chest_bt"));
         Assert.Equal("Open the chest for 10,000 souls?", Layout.Text("home/msgbox/text"));
+        Host.Frame();
         Assert.True(Layout.Click("home/msgbox/ok_bt"));
         Assert.Equal(15000, DataManager.Player.SoulCount.Get());
         Host.Run(1.1f);
@@ -164,6 +164,7 @@ public class HomeTests
         });
         Assert.True(Layout.Click("home/chest_bt"));
         Assert.Equal("Not enough souls.\n5,000 more needed.", Layout.Text("home/msgbox/text"));
+        Host.Frame();
         Assert.True(Layout.Click("home/msgbox/ok_bt"));
         Assert.True(Playing("buy_soul", "home_buy_soul_show"));
         Assert.Equal(35000, DataManager.Player.SoulCount.Get());
@@ -173,8 +174,10 @@ public class HomeTests
     public void ChestAdChanceOpensForAWatchedVideoOnly()
     {
         Home(0);
+        Advertisement.TestAnswer = null;
         Assert.True(Layout.Click("home/chest_bt"));
         Assert.StartsWith("No video is available now.", Layout.Text("home/msgbox/text"));
+        Host.Frame();
         Assert.True(Layout.Click("home/msgbox/no_bt"));
         Advertisement.TestAnswer = ShowResult.Finished;
         Assert.True(Layout.Click("home/chest_bt"));
@@ -280,6 +283,7 @@ public class HomeTests
         Assert.Equal("Watch a video\nfor free souls", Layout.Text(PANELS + "3/text"));
         Assert.True(Layout.Click("home/soul_ico/soul_plus_bt"));
         Assert.Equal(0, Camera.main.cullingMask);
+        Host.Frame();
         Assert.True(Layout.Click(PANELS + "1"));
         Assert.Equal(500, DataManager.Player.SoulCount.Get());
         Assert.False(Shown("loading"));
@@ -295,6 +299,7 @@ public class HomeTests
         Assert.False(Shown("home/skill_bt/notice_icon"));
         Assert.True(Layout.Click("home/soul_ico/soul_plus_bt"));
         Advertisement.TestAnswer = ShowResult.Skipped;
+        Host.Frame();
         Assert.True(Layout.Click(PANELS + "3"));
         Host.Frame();
         Assert.Equal("The video was not watched to the end.", Layout.Text("home/msgbox/text"));
@@ -332,9 +337,11 @@ public class HomeTests
         Home(0);
         Assert.True(Layout.Click("home/back_bt"));
         Assert.Equal("Back to the title?", Layout.Text("home/msgbox/text"));
+        Host.Frame();
         Assert.True(Layout.Click("home/msgbox/no_bt"));
         Host.Run(1f);
         Assert.True(Layout.Click("home/back_bt"));
+        Host.Frame();
         Assert.True(Layout.Click("home/msgbox/ok_bt"));
         Assert.True(Host.RunUntil(() => SceneManager.LoadedLog.Contains("title"), 3));
         Assert.Equal(new[] { "home", "title" }, SceneManager.LoadedLog);

@@ -6,13 +6,12 @@ using Xunit;
 
 public class TitleTests
 {
-    // The title with or without a save, its buttons shown (the title_show_buttons clip would show them).
+    // The title with or without a save, its buttons shown by the title_show_buttons clip.
     static void Title(bool save)
     {
         Layout.Reset(save);
         Layout.Load("title");
         Assert.True(Layout.Click("touch_start"));
-        GUIHelper.GetObj("buttons").SetActive(true);
         Host.Run(0.6f);
     }
 
@@ -47,6 +46,9 @@ public class TitleTests
     {
         Title(false);
         Assert.True(Layout.Click("buttons/new_game"));
+        // A second press while title_start plays is not taken.
+        Host.Frame();
+        Assert.False(Layout.Click("buttons/new_game"));
         Assert.True(HomeLoads());
         Assert.True(DataManager.IsSavePath());
     }
@@ -58,8 +60,8 @@ public class TitleTests
         DataManager.Player.SoulCount.Add(777);
         DataManager.SaveGame();
         Assert.True(Layout.Click("buttons/new_game"));
-        Assert.Equal("Start a new game?\nYour saved game will be lost.", GameObject.Find("Popup Root/msgbox/text").GetComponent<UILabel>().text);
         Host.Run(0.4f);
+        Assert.Equal("Start a new game?\nYour saved game will be lost.", GameObject.Find("Popup Root/msgbox/text").GetComponent<UILabel>().text);
         Assert.True(Host.Click(PopupButton("no_bt")));
         Host.Run(1f);
         Assert.DoesNotContain("home", SceneManager.LoadedLog);

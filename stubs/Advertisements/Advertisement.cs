@@ -1,4 +1,5 @@
-// Stand-in for Unity Ads: no ad is ready unless a test sets TestAnswer, which Show answers on the next frame.
+// Stand-in for Unity Ads: an ad is ready and, once shown, answers Finished on the next frame (the
+// user watched it to the end); a test's own call may set another answer, or null for no ad.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -12,7 +13,7 @@ namespace UnityEngine.Advertisements
 
     public static class Advertisement
     {
-        public static ShowResult? TestAnswer;
+        public static ShowResult? TestAnswer = ShowResult.Finished;
 
         internal static Action _Answer;
 

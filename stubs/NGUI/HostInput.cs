@@ -47,7 +47,7 @@ namespace UnityEngine
             UICamera.currentCamera = null;
             UICamera.fallThrough = null;
             UICamera._List.Clear();
-            Advertisements.Advertisement.TestAnswer = null;
+            Advertisements.Advertisement.TestAnswer = Advertisements.ShowResult.Finished;
             Advertisements.Advertisement._Answer = null;
             Purchasing.Store.TestPaid = false;
             Purchasing.Store.TestPrice = null;

@@ -150,7 +150,8 @@ public class Animation : Behaviour
         }
     }
 
-    // "name:length[:WrapMode][:function@time...]" separated by ';'.
+    // "name:length[:WrapMode][:function@time...]" separated by ';'. A function "+path" or "-path"
+    // shows or hides that object at its time, as a clip's active curve does (see _Fire).
     internal void _ParseClips(string spec)
     {
         foreach (string part in spec.Split(';'))
@@ -204,6 +205,25 @@ public class Animation : Behaviour
             }
             s._Time = loop && len <= 0 ? 0 : to;
         }
+    }
+
+    // Sends the event's message, or shows ('+') / hides ('-') the object at its path from the
+    // clip's object, where each leading "../" climbs to the parent.
+    internal static void _Fire(GameObject g, AnimationEvent e)
+    {
+        char sign = e.functionName[0];
+        if (sign != '+' && sign != '-')
+        {
+            g.SendMessage(e.functionName, e);
+            return;
+        }
+        Transform t = g.transform;
+        string path = e.functionName.Substring(1);
+        for (; path.StartsWith("../"); path = path.Substring(3))
+        {
+            t = t.parent;
+        }
+        t.Find(path).gameObject.SetActive(sign == '+');
     }
 
     static void _Collect(AnimationState s, float from, float to, List<AnimationEvent> fired)

@@ -202,7 +202,7 @@ public static partial class Host
         {
             if (g != null)
             {
-                g.SendMessage(e.functionName, e);
+                Animation._Fire(g, e);
             }
         }
     }
