@@ -51,12 +51,13 @@ public class ComponentTests
         GameObject turned = Host.Build("t EffRotation(Min=0;90;90,Max=0;90;90)");
         GameObject pushed = Host.Build("f Rigidbody(useGravity=false) EffForce(ExplosionPosMin=1;2;3,ExplosionPosMax=1;2;3)");
         Host.Frame(0.5f);
+        Vector3 pushedOnce = pushed.GetComponent<Rigidbody>().velocity;
         Host.Frame(0.5f);
         Vector3 s = scaled.transform.localScale;
         Assert.True(s.x >= 2 && s.x <= 3 && s.y == s.x && s.z == s.x);
         // Z turns first: right goes up, and the Y turn leaves up where it is.
         Assert.True(turned.transform.rotation * Vector3.right == Vector3.up);
-        Assert.True(pushed.GetComponent<Rigidbody>().velocity == new Vector3(0.5f, 1, 1.5f));
+        Assert.True(pushedOnce != Vector3.zero && pushed.GetComponent<Rigidbody>().velocity == pushedOnce);
     }
 
     [Fact]

@@ -414,14 +414,9 @@ namespace Data
             SaveGame();
         }
 
-        // Loads the save; with none, starts a new game.
+        // Loads the save (the title calls it only when one exists).
         public static void LoadGame()
         {
-            if (!IsSavePath())
-            {
-                NewGame();
-                return;
-            }
             _Player = new PlayerData(File.ReadAllBytes(_SavePath()));
             _ResetGame();
         }

@@ -86,16 +86,4 @@ public class EventDelegate
         list.Clear();
         list.Add(del);
     }
-
-    public static EventDelegate Add(List<EventDelegate> list, Callback callback)
-    {
-        var del = new EventDelegate(callback);
-        list.Add(del);
-        return del;
-    }
-
-    public static void Add(List<EventDelegate> list, EventDelegate del)
-    {
-        list.Add(del);
-    }
 }

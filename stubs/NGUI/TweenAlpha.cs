@@ -10,7 +10,7 @@ public class TweenAlpha : MonoBehaviour
     public List<EventDelegate> onFinished = new List<EventDelegate>();
 
     private float _Factor;
-    private float _Value = 1f;
+    private float _Value;
 
     // Also sets the alpha of a widget on the same object.
     public float value

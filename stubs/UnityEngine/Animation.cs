@@ -7,12 +7,8 @@ namespace UnityEngine;
 
 public enum WrapMode
 {
-    Default = 0,
-    Once = 1,
-    Clamp = 1,
-    Loop = 2,
-    PingPong = 4,
-    ClampForever = 8,
+    Once,
+    Loop,
 }
 
 public class AnimationEvent
@@ -186,7 +182,7 @@ public class Animation : Behaviour
             float from = s._Time;
             float to = from + dt * s.speed;
             float len = s.length;
-            bool loop = s.wrapMode == WrapMode.Loop || s.wrapMode == WrapMode.PingPong;
+            bool loop = s.wrapMode == WrapMode.Loop;
             if (loop && len > 0 && to >= len)
             {
                 _Collect(s, from, len, fired);
@@ -198,8 +194,8 @@ public class Animation : Behaviour
                 if (!loop && to >= len)
                 {
                     to = len;
-                    s._Playing = s.wrapMode == WrapMode.ClampForever;
-                    s._Ended = !s._Playing;
+                    s._Playing = false;
+                    s._Ended = true;
                 }
                 _Collect(s, from == 0 && to > 0 ? -1 : from, to, fired);
             }

@@ -120,9 +120,9 @@ public class GameObject : Object
     {
         foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
         {
-            if (GetComponent(r.m_Type0) == null)
+            if (GetComponent(r.Required) == null)
             {
-                AddComponent(r.m_Type0);
+                AddComponent(r.Required);
             }
         }
         var c = (Component)Activator.CreateInstance(type, true);

@@ -6,10 +6,8 @@ namespace UnityEngine;
 
 public enum ForceMode
 {
-    Force = 0,
-    Impulse = 1,
-    VelocityChange = 2,
-    Acceleration = 5,
+    Force,
+    Impulse,
 }
 
 public struct ContactPoint
@@ -131,8 +129,7 @@ public class Rigidbody : Component
     {
         if (!isKinematic)
         {
-            float scale = mode == ForceMode.Force || mode == ForceMode.Acceleration ? Time.fixedDeltaTime : 1;
-            velocity += force * scale / (mode == ForceMode.Force || mode == ForceMode.Impulse ? mass : 1);
+            velocity += force * (mode == ForceMode.Force ? Time.fixedDeltaTime : 1) / mass;
         }
     }
 

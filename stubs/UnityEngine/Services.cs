@@ -79,9 +79,7 @@ public static class Screen
 
 public enum FogMode
 {
-    Linear = 1,
-    Exponential = 2,
-    ExponentialSquared = 3,
+    Linear,
 }
 
 public static class RenderSettings
@@ -95,9 +93,9 @@ public static class RenderSettings
     internal static void _Reset()
     {
         fog = false;
-        fogColor = Color.gray;
-        fogMode = FogMode.ExponentialSquared;
+        fogColor = default;
+        fogMode = default;
         fogStartDistance = 0;
-        fogEndDistance = 300;
+        fogEndDistance = 0;
     }
 }

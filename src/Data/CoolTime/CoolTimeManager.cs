@@ -45,10 +45,7 @@ namespace Data.CoolTime
             {
                 _Player.CurrentMP -= data.MP;
                 // Redraws the MP bar, which calls Refresh.
-                if (GameBehaviourScript.Singleton != null)
-                {
-                    GameBehaviourScript.UpdateMP();
-                }
+                GameBehaviourScript.UpdateMP();
             }
             _UpdateOver(data);
             return true;
