@@ -253,6 +253,27 @@ public class BattleTests
     }
 
     [Fact]
+    public void LastWaveOverThreeReleasesTheRestAsEnemiesFall()
+    {
+        Dictionary<string, string> forest = DataManager.LoadTable("map")[0];
+        string waves = forest["Waves"];
+        forest["Waves"] = "e001,e001,e001,e001";
+        try
+        {
+            Chr pl = StartBattle(0, "spin");
+            Assert.Equal(3, Enemies().Count);
+            SpinKill(pl);
+            Assert.Single(Enemies());
+            Host.Run(10);
+            Assert.False(Shown("result"));
+        }
+        finally
+        {
+            forest["Waves"] = waves;
+        }
+    }
+
+    [Fact]
     public void PlayerDeathOffersContinueByAdWithRetryThenGameOver()
     {
         Chr pl = StartBattle();
@@ -260,6 +281,8 @@ public class BattleTests
         Assert.True(Host.RunUntil(() => !pl.IsAlive, 10));
         Assert.True(GUIHelper.GetObj<UISprite>("battle/ded_screen").enabled);
         Assert.True(ContinueOffered());
+        // The attack button does nothing while dead and leaves the box usable.
+        Layout.Click("battle/atk_bt");
         // No ad ready.
         Advertisement.TestAnswer = null;
         Assert.True(Layout.Click("msgbox/ok_bt"));
@@ -271,6 +294,12 @@ public class BattleTests
         Host.Frame();
         Assert.Equal(MsgLib.Get("home/ads_cancel"), Text("msgbox/text"));
         Assert.True(Layout.Click("msgbox/no_bt"));
+        Assert.True(ContinueOffered());
+        Advertisement.TestAnswer = ShowResult.Failed;
+        Assert.True(Layout.Click("msgbox/ok_bt"));
+        Host.Frame();
+        Assert.Equal(MsgLib.Get("home/ads_failed"), Text("msgbox/text"));
+        Assert.True(Layout.Click("msgbox/ok_bt"));
         Assert.True(ContinueOffered());
         Advertisement.TestAnswer = ShowResult.Finished;
         Assert.True(Layout.Click("msgbox/ok_bt"));
@@ -332,6 +361,21 @@ public class BattleTests
         Assert.Equal(0, DataManager.Player.ExpCount.Get());
         Assert.Equal(souls + (equipAndAd ? got : 0), DataManager.Player.SoulCount.Get());
         Assert.Equal((equipAndAd ? loot : before)?.Key, DataManager.Player.Status.Equip.Get(loot.Type)?.Key);
+    }
+
+    [Fact]
+    public void ResultWithNoBonusOfferStillShowsTheAd()
+    {
+        // The volcano offers the bonus only when the draw is above 60; seed 1 draws less.
+        StartBattle(1);
+        GameResultScript result = GUIHelper.GetObj("result").GetComponent<GameResultScript>();
+        Random.InitState(1);
+        result.BonusCheck();
+        result.GoBackHome();
+        // Home waits for the ad's answer.
+        Assert.DoesNotContain("home", SceneManager.LoadedLog);
+        Host.Frame();
+        Assert.Contains("home", SceneManager.LoadedLog);
     }
 
     [Fact]

@@ -41,6 +41,10 @@ public class ComponentTests
         Assert.True(go != null);
         Host.Run(0.35f);
         Assert.True(go == null);
+        // Below the ground: one entry, not one a frame.
+        Host.Build("low EffCollider(EnterPrefab=eff/burn) @0;-1;0");
+        Host.Run(0.1f);
+        Assert.Equal(2, Roots("burn(Clone)").Length);
     }
 
     [Fact]
@@ -170,5 +174,10 @@ public class ComponentTests
         Assert.Equal("1", label.text);
         count.Count = float.NaN;
         Assert.Equal("30", label.text);
+        // Set on a hidden object before its Awake: shown once it wakes.
+        go = Host.Build("h ! UILabel CountDownBehaviour");
+        go.GetComponent<CountDownBehaviour>().Count = 5;
+        go.SetActive(true);
+        Assert.Equal("5", go.GetComponent<UILabel>().text);
     }
 }

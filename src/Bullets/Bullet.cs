@@ -171,7 +171,8 @@ namespace Bullets
 
 		public GameObject GetModel()
 		{
-			return _Eff.gameObject;
+			// A bullet with no effect key has no model.
+			return _Eff == null ? null : _Eff.gameObject;
 		}
 
 		public GameObject GetGameObject()

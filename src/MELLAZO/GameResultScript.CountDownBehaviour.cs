@@ -12,7 +12,11 @@ namespace MELLAZO
 				// NaN falls back to 30. Other values are truncated toward zero, for example 12.9
 				// becomes 12.
 				_Count = float.IsNaN(value) ? 30 : (int)value;
-				_Label.text = _Count.ToString();
+				// Before Awake, Awake shows it.
+				if (_Label != null)
+				{
+					_Label.text = _Count.ToString();
+				}
 			}
 		}
 

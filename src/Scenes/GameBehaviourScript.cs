@@ -139,13 +139,13 @@ namespace Scenes
                         // its place in the list.
                         if (UnityEngine.Random.Range(0, 100) > 50)
                         {
-                            _EnemyEquips.Insert(0, null);
+                            _EnemyEquips.Add(null);
                         }
                         else
                         {
                             ChrEquipStatus.EquipType etype = ChrEquipStatus.Types[j];
                             Equip equip = DataManager.GetRandomEquip(etype, 0, equipLv, equipAttrType);
-                            _EnemyEquips.Insert(0, equip);
+                            _EnemyEquips.Add(equip);
                             // 武器を持たせてたら読み込む
                             var graphics = DataManager.GetChrGraphic(status.GraphicKey, equip.GraphicKey);
                             for (int g = 0; g < graphics.Count; ++g)
@@ -276,10 +276,11 @@ namespace Scenes
 
         private void _SetWave(bool isStart)
         {
-            // Returns once every wave has been built; _CurrentWaveIndex is increased only after a
-            // wave is instantiated.
+            // Once every wave has been built, only queued enemies are released; _CurrentWaveIndex is
+            // increased only after a wave is instantiated.
             if(DataManager.CurrentMapInfo.WaveList.Count <= Singleton._CurrentWaveIndex)
             {
+                _BornEnemy();
                 return;
             }
 
@@ -550,8 +551,8 @@ namespace Scenes
                         switch (_MsgBoxState)
                         {
                             case MsgBoxState.ContinueGame:
-                                // Show returns false when no ad could be started. Results other
-                                // than Finished and Skipped are not handled here.
+                                // Show returns false when no ad could be started; a failed ad says
+                                // the same.
                                 if (!AdvertisementHelper.Show("video", (x) =>
                                 {
                                     switch (x)
@@ -561,6 +562,9 @@ namespace Scenes
                                             break;
                                         case UnityEngine.Advertisements.ShowResult.Skipped:
                                             _ShowMsgBox(MsgLib.Get("home/ads_cancel"), MsgBoxState.AdsCancel);
+                                            break;
+                                        case UnityEngine.Advertisements.ShowResult.Failed:
+                                            _ShowMsgBox(MsgLib.Get("home/ads_failed"), MsgBoxState.AdsCancel);
                                             break;
                                     }
                                 }))
@@ -593,6 +597,9 @@ namespace Scenes
                         }
                         break;
                     default:
+                        // The attack and skill buttons do nothing here and give input back.
+                        UICamera.list[0].useMouse = true;
+                        UICamera.list[0].useTouch = true;
                         break;
                 }
             }
@@ -979,13 +986,13 @@ namespace Scenes
             // Cleared so the next battle scene can register without the singleton error.
             Singleton = null;
 
-            _CoolTime.Dispose();
+            _CoolTime?.Dispose();
             _CoolTime = null;
 
             UICamera.fallThrough = null;
 
             _StartPoints = null;
-            _EnemyEquips.Clear();
+            _EnemyEquips?.Clear();
             _EnemyEquips = null;
             _CurrentEnemies.Clear();
             _CurrentEnemies = null;

@@ -91,11 +91,11 @@ namespace Scenes {
 				return;
 			
 			GetComponent<Animation>()[GetComponent<Animation>().clip.name].speed = 0;
-			_IsBonusMode = true;
 			// Range(0, 100) returns 0 to 99, so values 61 to 99 show the prompt, about 39% of the
 			// time. Otherwise the animation resumes at once.
 			if (UnityEngine.Random.Range (0, 100) > 60)
 			{
+				_IsBonusMode = true;
 				ShowMsgBox (string.Format (Lib.MsgLib.Get ("battle/result_soul_bonus"), GameVar.GetSoulCount.Get (), GameVar.GetSoulCount.Get () * 2), key => {
 					GetComponent<Animation>()[GetComponent<Animation>().clip.name].speed = 1;
 					// Input is turned off after the choice, and nothing here turns it back on

@@ -73,9 +73,9 @@ namespace Scenes
                     DataManager.Player.ExpCount.Add(remainder);
                 }
 
-                // The level rises when experience reaches the requirement; one step raises at most
-                // one level.
-                if (DataManager.Player.GetNextExp() <= DataManager.Player.ExpCount.Get())
+                // The level rises each time experience reaches the requirement, so one step can
+                // raise several levels.
+                while (DataManager.Player.GetNextExp() <= DataManager.Player.ExpCount.Get())
                 {
                     _BarSlider.value = 0;
                     _Exptext.text = DataManager.Player.GetNextExp() + "/" + DataManager.Player.GetNextExp();

@@ -31,8 +31,9 @@ namespace XBehaviour
 			_Material.SetFloat(_BurnSize, BurnSize);
 		}
 
-		void OnDestory()
+		void OnDestroy()
 		{
+			Destroy(_Material);
 			_Material = null;
 		}
 	}

@@ -29,6 +29,9 @@ namespace MELLAZO.Effect
 	
 		// If destroy.
 		private bool _IsDestroy;
+
+		// Whether it was below y = 0 last frame.
+		private bool _IsBelow;
 	
 		// Raises the collision enter event.
 		void OnCollisionEnter(Collision collision)
@@ -63,10 +66,12 @@ namespace MELLAZO.Effect
 		// Update is called once per frame
 		void Update()
 		{
-			// Dropping below y = 0 counts as a trigger entry, checked every frame.
-			if (transform.position.y < 0) {
+			// Dropping below y = 0 counts as a trigger entry, once per drop.
+			bool isBelow = transform.position.y < 0;
+			if (isBelow && !_IsBelow) {
 				_TriggerEnter();
 			}
+			_IsBelow = isBelow;
 
 			if (!_IsDestroy)
 				return;
