@@ -57,7 +57,7 @@ public class Chr : MonoBehaviour, IActionSender
 
   public int GroupID;
 
-  LocalCPU _CUP;
+  LocalCPU _CPU;
 
   float _PhySec;
   float _PhyTimer;
@@ -184,11 +184,11 @@ public class Chr : MonoBehaviour, IActionSender
     #endregion
     if (IsAI)
     {
-      if (_CUP != null)
+      if (_CPU != null)
       {
-        _CUP.Dispose();
+        _CPU.Dispose();
       }
-      _CUP = new LocalCPU(this);
+      _CPU = new LocalCPU(this);
     }
     this.Skills.Init(Status, (IsAI == false));
 
@@ -392,9 +392,9 @@ public class Chr : MonoBehaviour, IActionSender
       }
     }
 
-    if (_CUP != null)
+    if (_CPU != null)
     {
-      _CUP.Update();
+      _CPU.Update();
     }
 
     if (_Speed != 0)
@@ -593,7 +593,7 @@ public class Chr : MonoBehaviour, IActionSender
   #region Damage
   public bool Damage(IActionSender sender, Chr actor, AttributeValue val, List<ActionElement> action_queue)
   {
-    if (GameVar.IsAcive == false)
+    if (GameVar.IsActive == false)
     {
       return false;
     }
@@ -615,9 +615,9 @@ public class Chr : MonoBehaviour, IActionSender
       return false;
     }
 
-    if (_CUP != null)
+    if (_CPU != null)
     {
-      _CUP.SetTarget(actor);
+      _CPU.SetTarget(actor);
     }
 
     _MoveVec = Vector3.zero;
@@ -743,7 +743,7 @@ public class Chr : MonoBehaviour, IActionSender
 
         // Random.Range with ints excludes the top, so the base is 3 or 4, then scaled by bonus and
         // rate and capped at 10 orbs.
-        int soul_count = (int)(UnityEngine.Random.Range(3, 5) * SoulBonusManager.Bounus * soulRate);
+        int soul_count = (int)(UnityEngine.Random.Range(3, 5) * SoulBonusManager.Bonus * soulRate);
         if (soul_count > 10)
         {
           soul_count = 10;
@@ -884,12 +884,12 @@ public class Chr : MonoBehaviour, IActionSender
       // root.
       MapItem.Create(this, _BoneRoot.transform.position);
 
-      GameObject eff_emmiter = Instantiate(Resources.Load<GameObject>("eff/last_enemy_eff_dust_emmiter"));
-      eff_emmiter.transform.SetParent(_BoneRoot.transform);
-      eff_emmiter.transform.localPosition = Vector3.zero;
+      GameObject eff_emitter = Instantiate(Resources.Load<GameObject>("eff/last_enemy_eff_dust_emmiter"));
+      eff_emitter.transform.SetParent(_BoneRoot.transform);
+      eff_emitter.transform.localPosition = Vector3.zero;
       // The dust emitter stays for one frame only, long enough for its particles to spawn.
       yield return 0;
-      Destroy(eff_emmiter);
+      Destroy(eff_emitter);
     }
     else
     {
@@ -902,16 +902,16 @@ public class Chr : MonoBehaviour, IActionSender
       }
       Rigidbody[] rigidbodies = this._Model.GetComponentsInChildren<Rigidbody>();
       // About half the time there is no upward lift; otherwise a random lift of 0 to 1.
-      float upword = UnityEngine.Random.Range(0, 100) > 50 ? 0 : UnityEngine.Random.Range(0, 1.0f);
+      float upward = UnityEngine.Random.Range(0, 100) > 50 ? 0 : UnityEngine.Random.Range(0, 1.0f);
       for (int i = 0; i < rigidbodies.Length; i++)
       {
         Rigidbody rigidbody = rigidbodies[i];
         // A second impulse from a random point near each part makes the pieces tumble apart
         // instead of moving as one.
         var forcePos = rigidbody.transform.position + new Vector3(UnityEngine.Random.Range(-1, 1.0f), UnityEngine.Random.Range(-1, 1.0f), UnityEngine.Random.Range(-1, 1.0f)) * UnityEngine.Random.Range(0, 3.0f);
-        rigidbody.AddExplosionForce(UnityEngine.Random.Range(2, 10.0f), explosionPos, 100.0f, upword, ForceMode.Impulse);
+        rigidbody.AddExplosionForce(UnityEngine.Random.Range(2, 10.0f), explosionPos, 100.0f, upward, ForceMode.Impulse);
         rigidbody.gameObject.layer = 12;
-        rigidbody.AddExplosionForce(UnityEngine.Random.Range(5, 30.0f), forcePos, 100.0f, upword, ForceMode.Impulse);
+        rigidbody.AddExplosionForce(UnityEngine.Random.Range(5, 30.0f), forcePos, 100.0f, upward, ForceMode.Impulse);
         rigidbody.maxAngularVelocity = 7.0f;
       }
       yield return new WaitForSeconds(1.5f);
@@ -1247,11 +1247,11 @@ public class Chr : MonoBehaviour, IActionSender
 
     Renderers = null;
 
-    if (_CUP != null)
+    if (_CPU != null)
     {
-      _CUP.Dispose();
+      _CPU.Dispose();
     }
-    _CUP = null;
+    _CPU = null;
 
     _StatusAddEffList.Clear();
     _StatusAddEffList = null;

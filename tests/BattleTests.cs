@@ -313,7 +313,7 @@ public class BattleTests
         Assert.True(ContinueOffered());
         Assert.True(Layout.Click("msgbox/no_bt"));
         Assert.True(Host.RunUntil(() => SceneManager.LoadedLog.Contains("home"), 3));
-        Assert.False(GameVar.IsAcive);
+        Assert.False(GameVar.IsActive);
         Assert.Equal(0, DataManager.GetCurrentStage());
     }
 

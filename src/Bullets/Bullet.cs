@@ -135,7 +135,7 @@ namespace Bullets
 
 				bool hit = false;
 
-				if( Info.IsNoDamge ){
+				if( Info.IsNoDamage ){
 					hit = chr.IsAlive;
 				}
 				else if( Info.IsTargetAlly ){
@@ -202,7 +202,7 @@ namespace Bullets
 				Chr chr = collider.GetComponent<Chr>();
 				bool hit = false;
 
-				if( Info.IsNoDamge ){
+				if( Info.IsNoDamage ){
 					hit = chr.IsAlive;
 				}
 				else if( Info.IsTargetAlly ){
@@ -237,7 +237,7 @@ namespace Bullets
 				Chr chr = collider.GetComponent<Chr>();
 				bool hit = false;
 
-				if( Info.IsNoDamge ){
+				if( Info.IsNoDamage ){
 					hit = chr.IsAlive;
 				}
 				else if( Info.IsTargetAlly ){

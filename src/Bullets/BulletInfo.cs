@@ -16,7 +16,7 @@ namespace Bullets
 		public float UpdateTime;
 		public float HitTimer;
 		public bool IsAttach;
-		public bool IsNoDamge;
+		public bool IsNoDamage;
 		public bool IsTargetAlly;
 		public bool IsSingleHit;
 		public string EffKey;
@@ -36,7 +36,7 @@ namespace Bullets
 			UpdateTime = DataManager.ToFloat(row["UpdateTime"]);
 			HitTimer = DataManager.ToFloat(row["HitTimer"]);
 			IsAttach = row["IsAttach"] == "1";
-			IsNoDamge = row["IsNoDamge"] == "1";
+			IsNoDamage = row["IsNoDamage"] == "1";
 			IsTargetAlly = row["IsTargetAlly"] == "1";
 			IsSingleHit = row["IsSingleHit"] == "1";
 			EffKey = row["EffKey"] == "-" ? string.Empty : row["EffKey"];

@@ -9,7 +9,7 @@ namespace Core
     /// </summary>
     public static class GameVar
     {
-        public static bool IsAcive { get; private set; }
+        public static bool IsActive { get; private set; }
         public static Chr Player;
         public static int PlayerCount;
         public static List<Chr> Chrs = new List<Chr>();
@@ -46,12 +46,12 @@ namespace Core
             ComboCounter = 0;
             // No kill yet, so the first kill never continues a combo.
             LastComboTime = float.NegativeInfinity;
-            IsAcive = true;
+            IsActive = true;
         }
 
         public static void Dispose()
         {
-            IsAcive = false;
+            IsActive = false;
             Chrs.Clear();
             Player = null;
             EnemyHpBar = null;

@@ -9,7 +9,7 @@ namespace Core
     {
         public static bool IsActive { get; private set; }
 
-        public static int Bounus
+        public static int Bonus
         {
             get { return IsActive ? 2 : 1; }
         }

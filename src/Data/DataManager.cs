@@ -302,7 +302,7 @@ namespace Data
                 var line = _SkillTree[data.Col];
                 if (line.Count == 0)
                 {
-                    data.IsCanUnclock = true;
+                    data.IsCanUnlock = true;
                 }
                 else
                 {

@@ -7,7 +7,7 @@ namespace Data
         public int Point;
         public int Col;
         public float Progress;
-        public bool IsCanUnclock;
+        public bool IsCanUnlock;
         public SkillData NextSkillData;
     }
 }

@@ -307,7 +307,7 @@ namespace Scenes
             }
             // Seeded with the stage number, so the choice of exp-dropping enemies is the same on
             // every attempt at a stage.
-            System.Random ranodm = new System.Random(DataManager.GetCurrentStage());
+            System.Random random = new System.Random(DataManager.GetCurrentStage());
             int exp_enemy_index = 0;
             yield return new WaitForSeconds(2f);
             GameVar.EnemyHpBar.SetTarget(null);
@@ -369,7 +369,7 @@ namespace Scenes
                 // that group with none. In colosseum every enemy gives exp.
                 if (i % 3 == 0)
                 {
-                    exp_enemy_index = i + ranodm.Next(0, 3);
+                    exp_enemy_index = i + random.Next(0, 3);
                 }
                 bool is_exp_enemy = DataManager.GetBattleMode() == DataManager.BattleMode.Colosseum || exp_enemy_index == i;
                 Chr chr = gobj.GetComponent<Chr>();
@@ -785,7 +785,7 @@ namespace Scenes
 
         private void _UpdateHP(float point)
         {
-            if(!GameVar.IsAcive)
+            if(!GameVar.IsActive)
             {
                 return;
             }
@@ -816,7 +816,7 @@ namespace Scenes
 
         private void _UpdateMP()
         {
-            if(!GameVar.IsAcive)
+            if(!GameVar.IsActive)
             {
                 return;
             }
@@ -832,7 +832,7 @@ namespace Scenes
 
         private void _UpdateSoul()
         {
-            if (!GameVar.IsAcive)
+            if (!GameVar.IsActive)
             {
                 return;
             }

@@ -602,7 +602,7 @@ namespace Scenes {
 			}
 		}
 
-		private IEnumerator _StartArena(string sceneName, DataManager.BattleMode batleMode)
+		private IEnumerator _StartArena(string sceneName, DataManager.BattleMode battleMode)
 		{
 			string animKey = sceneName == "title" ? "home_back_title" :  "home_battle";
 			var anim = GUIHelper.GetObj ().GetComponent<Animation> ();
@@ -615,7 +615,7 @@ namespace Scenes {
 				yield return 0;
 			}
 			// Sets the battle mode before loading the scene. The title path also passes Arena.
-			DataManager.SetBattleMode (batleMode);
+			DataManager.SetBattleMode (battleMode);
 			StartLoadScene (sceneName);
 		}
 

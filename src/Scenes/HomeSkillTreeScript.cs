@@ -126,7 +126,7 @@ namespace Scenes
                     // skills keep their default tint.
                     if (!DataManager.Player.Skills.ContainsKey(data.Key))
                     {
-                        if (data.IsCanUnclock)
+                        if (data.IsCanUnlock)
                         {
                             btn.defaultColor = Color.white;
                             btn.hover = Color.white;
@@ -150,7 +150,7 @@ namespace Scenes
                         // right.
                         if (data.NextSkillData != null)
                         {
-                            data.NextSkillData.IsCanUnclock = true;
+                            data.NextSkillData.IsCanUnlock = true;
                         }
                         progressBar.value = data.Progress;
                         selected.enabled = true;
@@ -266,14 +266,14 @@ namespace Scenes
 
                         if (_SelectedSkillData.NextSkillData != null)
                         {
-                            _SelectedSkillData.NextSkillData.IsCanUnclock = true;
+                            _SelectedSkillData.NextSkillData.IsCanUnlock = true;
                             Transform nextSkillBtn = _SkillKeyBtMap[_SelectedSkillData.NextSkillData.Key];
-                            UIButton NbtnBtn = nextSkillBtn.Find("icon").GetComponent<UIButton>();
-                            UISprite Nbtnback = nextSkillBtn.Find("back").GetComponent<UISprite>();
-                            NbtnBtn.defaultColor = Color.white;
-                            NbtnBtn.hover = Color.white;
-                            NbtnBtn.pressed = Color.gray;
-                            Nbtnback.spriteName = "skill_icon_back";
+                            UIButton nextBtn = nextSkillBtn.Find("icon").GetComponent<UIButton>();
+                            UISprite nextBack = nextSkillBtn.Find("back").GetComponent<UISprite>();
+                            nextBtn.defaultColor = Color.white;
+                            nextBtn.hover = Color.white;
+                            nextBtn.pressed = Color.gray;
+                            nextBack.spriteName = "skill_icon_back";
                         }
 
                         StartCoroutine(_StartAnimation("home_skilltree_popup_hide"));
@@ -309,7 +309,7 @@ namespace Scenes
         /// hide the integer-division remainder; e.g. adding 105 shows steps of 5, then the real
         /// total.
         /// </summary>
-        private IEnumerator _SoulCountAnimation(int soundCount, int addCount)
+        private IEnumerator _SoulCountAnimation(int soulCount, int addCount)
         {
             int step = 20;
             int addValue = addCount / step;
@@ -317,8 +317,8 @@ namespace Scenes
             for(int i = 0; i < step; i++)
             {
                 yield return 0;
-                soundCount += addValue;
-                _SoulLabel.text = "x" + string.Format("{0:#,0}", soundCount);
+                soulCount += addValue;
+                _SoulLabel.text = "x" + string.Format("{0:#,0}", soulCount);
             }
             yield return 0;
 
@@ -447,7 +447,7 @@ namespace Scenes
 
             // The apply button only shows for unlockable skills; owned skills count as unlockable
             // once their row has been drawn.
-            _ApplyBt.gameObject.SetActive(_SelectedSkillData.IsCanUnclock);
+            _ApplyBt.gameObject.SetActive(_SelectedSkillData.IsCanUnlock);
             _RefreshApplyBt();
         }
 

@@ -13,7 +13,7 @@ namespace Scenes
     /// </summary>
     public class InventoryScript : MonoBehaviour
     {
-        private Equip _GetEqiup;
+        private Equip _FoundEquip;
 
         private GameObject _StatusObj;
         private List<GameObject> _CloneStatusList;
@@ -28,30 +28,30 @@ namespace Scenes
             // the result item.
             if (SceneManager.GetActiveScene().name == "home" || DataManager.GetBattleMode() == DataManager.BattleMode.Colosseum)
             {
-                _GetEqiup = DataManager.GetHomeChestEquip();
+                _FoundEquip = DataManager.GetHomeChestEquip();
             }
             else
             {
-                _GetEqiup = DataManager.GetResultEquip();
+                _FoundEquip = DataManager.GetResultEquip();
             }
 
-            GUIHelper.GetObj<UILabel>("result/inventory/equip_light/equip_title").text = _GetEqiup.Name;
-            GUIHelper.GetObj<UISprite>("result/inventory/equip_light/equip").spriteName = _GetEqiup.IconKey;
+            GUIHelper.GetObj<UILabel>("result/inventory/equip_light/equip_title").text = _FoundEquip.Name;
+            GUIHelper.GetObj<UISprite>("result/inventory/equip_light/equip").spriteName = _FoundEquip.IconKey;
             GUIHelper.GetObj<UISprite>("result/inventory/equip_light/equip").MakePixelPerfect();
             GUIHelper.GetObj<UISprite>("result/inventory/equip_light/equip").transform.localScale = Vector3.one * 1.5f;
 
             GUIHelper.GetObj("result/inventory/bottom_bar/Particle_equip").SetActive(false);
             GUIHelper.GetObj("result/inventory/bottom_bar/Particle_drop").SetActive(false);
 
-            Equip equip = DataManager.Player.Status.Equip.Get(_GetEqiup.Type);
+            Equip equip = DataManager.Player.Status.Equip.Get(_FoundEquip.Type);
             if (equip == null)
             {
                 // An empty slot is compared with the "empty" equip, so every stat shows as a gain.
                 equip = DataManager.GetEquip("empty");
             }
 
-            Debug.Log((equip == null ? "Null" : equip.Def + "") + "\n" + _GetEqiup.Def);
-            var checkList = Equip.Diff(equip, _GetEqiup);
+            Debug.Log((equip == null ? "Null" : equip.Def + "") + "\n" + _FoundEquip.Def);
+            var checkList = Equip.Diff(equip, _FoundEquip);
 
             _StatusObj = GUIHelper.GetObj("result/inventory/status_table/status0");
             GameObject statusNotObj = GUIHelper.GetObj("result/inventory/status_not_diff");
@@ -88,7 +88,7 @@ namespace Scenes
                 UILabel labelValue = cloneObj.transform.Find("LabelValue").GetComponent<UILabel>();
                 labelTitle.text = MsgLib.Get(key);
 
-                string mutString;
+                string formatString;
                 string colorString;
                 string plusString;
                 // For Def stats a lower value is better, so the sign is flipped when picking the
@@ -114,17 +114,17 @@ namespace Scenes
                     // its difference is scaled by 100.
                     arr[1] = (100f - (arr[1] * 100f));
                     arr[0] *= 100;
-                    mutString = "{0}%[{1}] ({2}{3}%)[-]";
+                    formatString = "{0}%[{1}] ({2}{3}%)[-]";
                 }
                 else
                 {
-                    mutString = "{0}[{1}] ({2}{3})[-]";
+                    formatString = "{0}[{1}] ({2}{3})[-]";
                 }
 
                 arr[0] = Mathf.Round(arr[0]); 
                 arr[1] = Mathf.Round(arr[1]);
 
-                labelValue.text = string.Format(mutString, arr[1], colorString, plusString, arr[0] * reverseNum);
+                labelValue.text = string.Format(formatString, arr[1], colorString, plusString, arr[0] * reverseNum);
 
                 cloneObj.transform.SetParent(_StatusObj.transform.parent);
                 cloneObj.transform.localScale = Vector3.one;
@@ -185,7 +185,7 @@ namespace Scenes
                 GUIHelper.GetObj("result/inventory/bottom_bar/Particle_equip").SetActive(true);
                 // Equip is applied when the button is pressed; the clip then plays out the
                 // particle effect.
-                DataManager.Player.Status.Equip.Add(_GetEqiup, _GetEqiup.Type);
+                DataManager.Player.Status.Equip.Add(_FoundEquip, _FoundEquip.Type);
             }
             else
             {

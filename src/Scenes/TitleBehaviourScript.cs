@@ -26,10 +26,10 @@ namespace Scenes
 			_AddButtonEvent(GUIHelper.GetObj<UIButton>("privacy_policy"));
 
 			//msgboxのアクション設定
-			var popp = GameObject.Find("Popup Root");
+			var popup = GameObject.Find("Popup Root");
 			// The message box buttons share _OnClick, which tells them apart by button name.
-			_AddButtonEvent(popp.transform.Find("msgbox/ok_bt").GetComponent<UIButton>());
-			_AddButtonEvent(popp.transform.Find("msgbox/no_bt").GetComponent<UIButton>());
+			_AddButtonEvent(popup.transform.Find("msgbox/ok_bt").GetComponent<UIButton>());
+			_AddButtonEvent(popup.transform.Find("msgbox/no_bt").GetComponent<UIButton>());
 
 			//BGM再生
 			Sound.SoundController.BGMStop("home");
@@ -110,11 +110,11 @@ namespace Scenes
 		/// <param name="msg"></param>
 		private void _ShowMsgBox(string msg)
 		{
-			var popp = GameObject.Find("Popup Root");
-			popp.GetComponent<Animation>().Play("title_msgbox_show");
-			popp.transform.Find("msgbox/text").GetComponent<UILabel>().text = msg;
-			popp.transform.Find("Camera").GetComponent<UICamera>().useMouse = true;
-			popp.transform.Find("Camera").GetComponent<UICamera>().useTouch = true;
+			var popup = GameObject.Find("Popup Root");
+			popup.GetComponent<Animation>().Play("title_msgbox_show");
+			popup.transform.Find("msgbox/text").GetComponent<UILabel>().text = msg;
+			popup.transform.Find("Camera").GetComponent<UICamera>().useMouse = true;
+			popup.transform.Find("Camera").GetComponent<UICamera>().useTouch = true;
 
 		}
 
@@ -122,10 +122,10 @@ namespace Scenes
 		/// MSGBOX非表示
 		/// </summary>
 		private void _HideMsgBox(){
-			var popp = GameObject.Find("Popup Root");
-			popp.GetComponent<Animation>().Play("title_msgbox_hide");
-			popp.transform.Find("Camera").GetComponent<UICamera>().useMouse = false;
-			popp.transform.Find("Camera").GetComponent<UICamera>().useTouch = false;
+			var popup = GameObject.Find("Popup Root");
+			popup.GetComponent<Animation>().Play("title_msgbox_hide");
+			popup.transform.Find("Camera").GetComponent<UICamera>().useMouse = false;
+			popup.transform.Find("Camera").GetComponent<UICamera>().useTouch = false;
 			
 			// Hiding the box gives input back to the second UI camera.
 			UICamera.list[1].useMouse = true;
