@@ -260,7 +260,7 @@ namespace Scenes
         /// With index &gt;= 0 the point is fixed. Otherwise the index is advanced before it is
         /// read, so the rotation starts at p2 and wraps to p1 after the last point.
         /// </summary>
-        private Vector3 _GetRandomStartPoint(int index = -1)
+        private Vector3 _GetNextStartPoint(int index = -1)
         {
             if(index >= 0)
             {
@@ -336,7 +336,7 @@ namespace Scenes
             for (int i = 0; i < waves.Length; ++i)
             {
                 string chr_id = waves[i];
-                UnityEngine.Object obj = Instantiate(Resources.Load("model/empty"), _GetRandomStartPoint(), this.transform.rotation);
+                UnityEngine.Object obj = Instantiate(Resources.Load("model/empty"), _GetNextStartPoint(), this.transform.rotation);
 
                 GameObject gobj = obj as GameObject;
                 ChrStatus status = DataManager.GetChrStatus(chr_id, "e1");
@@ -904,7 +904,7 @@ namespace Scenes
         public static void ChrInit(Chr chr, ChrStatus chr_status, bool is_revive)
         {
             // Characters in group 0 always spawn at p1; others take the next point in rotation.
-            chr.transform.position = Singleton._GetRandomStartPoint(chr.GroupID == 0 ? 0 : -1);
+            chr.transform.position = Singleton._GetNextStartPoint(chr.GroupID == 0 ? 0 : -1);
             if (is_revive)
             {
                 chr.Revival();
@@ -924,7 +924,7 @@ namespace Scenes
 
         private void _CreatePlayer(int player_id)
         {
-            var obj = Instantiate(Resources.Load("model/empty"), _GetRandomStartPoint(), this.transform.rotation) as GameObject;
+            var obj = Instantiate(Resources.Load("model/empty"), _GetNextStartPoint(), this.transform.rotation) as GameObject;
             GameVar.Player = obj.GetComponent<Chr>();
             // Re-enables this behaviour so that Update runs the cooldowns.
             enabled = true;
@@ -942,7 +942,7 @@ namespace Scenes
             _CoolTime.SetPlayer(GameVar.Player);
             _SetCoolTime();
 
-            // Reapplies the status and moves the player to p1, overriding the random point used
+            // Reapplies the status and moves the player to p1, overriding the point taken
             // above.
             ChrInit(GameVar.Player, DataManager.Player.Status, false);
 

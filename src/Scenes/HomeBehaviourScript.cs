@@ -141,7 +141,7 @@ namespace Scenes {
 		private void _CheckPossibleSkillAndSoul()
 		{
 			var skills = DataManager.GetSkillTreeData ();
-			bool flg = false;
+			bool canLearnSkill = false;
 			// For each tree, only the first skill not yet learned counts. The notice appears if
 			// the player can afford any of these.
 			for (int i = 0; i < skills.Count; i++)
@@ -154,27 +154,27 @@ namespace Scenes {
 					{
 						if (DataManager.Player.SoulCount.Get () >= data.Point)
 						{
-							flg = true;
+							canLearnSkill = true;
 						}
 						
 						break;
 					}
 				}
-				if (flg)
+				if (canLearnSkill)
 				{
 					break;
 				}
 			}
-			GUIHelper.GetObj ("home/skill_bt/notice_icon").SetActive (flg);
-			GUIHelper.GetObj ("home/start_game_bt/eff").SetActive (!flg);
+			GUIHelper.GetObj ("home/skill_bt/notice_icon").SetActive (canLearnSkill);
+			GUIHelper.GetObj ("home/start_game_bt/eff").SetActive (!canLearnSkill);
 
 
-			bool isArena = _GetColosseumRequireSoul () <= DataManager.Player.SoulCount.Get ();
+			bool isColosseumAffordable = _GetColosseumRequireSoul () <= DataManager.Player.SoulCount.Get ();
 
 			// The effect highlights whichever button is the better choice. Colosseum is
 			// highlighted when it is affordable.
-			GUIHelper.GetObj ("start_game/arena_bt/eff").SetActive (!isArena);
-			GUIHelper.GetObj ("start_game/colosseum_bt/eff").SetActive (isArena);
+			GUIHelper.GetObj ("start_game/arena_bt/eff").SetActive (!isColosseumAffordable);
+			GUIHelper.GetObj ("start_game/colosseum_bt/eff").SetActive (isColosseumAffordable);
 		}
 
 		private  int _GetColosseumRequireSoul()
