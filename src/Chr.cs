@@ -227,7 +227,7 @@ public class Chr : MonoBehaviour, IActionSender
       _DefaultShader.Color = Renderers[0].material.color;
     }
 
-    _Animation = (Animation)_Model.GetComponentInChildren<Animation>();
+    _Animation = _Model.GetComponentInChildren<Animation>();
     this.SetAnimKey("idle", "idle");
     this.SetAnimKey("run", "run");
 
@@ -848,7 +848,6 @@ public class Chr : MonoBehaviour, IActionSender
         {
           continue;
         }
-        var tex = r.material.mainTexture;
         r.material = colorMat;
       }
 

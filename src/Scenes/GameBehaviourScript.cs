@@ -130,7 +130,7 @@ namespace Scenes
                     // プレイヤーと同じにする為にランダム無し
                     ChrStatus status = DataManager.GetChrStatus(chrId, "e1");
                     // 読み込み
-                    var obj = Resources.Load("model/chr/" + status.ModelKey);
+                    Resources.Load("model/chr/" + status.ModelKey);
 
                     for (int j = 0; j < ChrEquipStatus.Types.Length; ++j)
                     {
@@ -154,7 +154,7 @@ namespace Scenes
                                 if (gra is ChrGraphic.ChrGraphicAttach)
                                 {
                                     var attach = gra as ChrGraphic.ChrGraphicAttach;
-                                    var res_obj = Resources.Load("model/equip/" + attach.ModelKey);
+                                    Resources.Load("model/equip/" + attach.ModelKey);
                                 }
                             }
                         }
@@ -336,9 +336,7 @@ namespace Scenes
             for (int i = 0; i < waves.Length; ++i)
             {
                 string chr_id = waves[i];
-                UnityEngine.Object obj = Instantiate(Resources.Load("model/empty"), _GetNextStartPoint(), this.transform.rotation);
-
-                GameObject gobj = obj as GameObject;
+                GameObject gobj = Instantiate(Resources.Load("model/empty"), _GetNextStartPoint(), this.transform.rotation) as GameObject;
                 ChrStatus status = DataManager.GetChrStatus(chr_id, "e1");
                 if (DataManager.GetBattleMode() == DataManager.BattleMode.Colosseum)
                 {
@@ -680,7 +678,6 @@ namespace Scenes
             if (Time.realtimeSinceStartup < GameVar.LastComboTime + 1f)
             {
                 ++GameVar.ComboCounter;
-                float diffTime = Time.realtimeSinceStartup - GameVar.LastComboTime;
                 GameVar.LastComboTime = Time.realtimeSinceStartup;
                 if (GameVar.ComboCounter > 1)
                 {
@@ -909,12 +906,12 @@ namespace Scenes
             {
                 chr.Revival();
             }
-            chr.GetComponent<Chr>().Init(chr.Uid, chr.GroupID, chr.IsAlive, chr.transform.position, chr.GetDirVec(), chr_status.ToBinary());
+            chr.Init(chr.Uid, chr.GroupID, chr.IsAlive, chr.transform.position, chr.GetDirVec(), chr_status.ToBinary());
         }
 
         private void _ChrInit(Chr chr)
         {
-            chr.GetComponent<Chr>().Init(chr.Uid, chr.GroupID, chr.IsAlive, chr.transform.position, chr.GetDirVec(), chr.Status.ToBinary());
+            chr.Init(chr.Uid, chr.GroupID, chr.IsAlive, chr.transform.position, chr.GetDirVec(), chr.Status.ToBinary());
         }
 
         protected override void OnGUI()

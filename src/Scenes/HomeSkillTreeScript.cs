@@ -372,8 +372,7 @@ namespace Scenes
 
             for (int i = 0; i < _SelectedSkillNums.Length; i++)
             {
-                UISprite temp = _SelectedSkillNums[i];
-                temp.enabled = false;
+                _SelectedSkillNums[i].enabled = false;
             }
 
             if (_SelectedSkillData != null)

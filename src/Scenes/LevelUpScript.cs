@@ -103,7 +103,7 @@ namespace Scenes
         private void _UpdateExp()
         {
             // The slider fills in reverse: 1 minus exp/next, so 30 of 100 gives 0.7.
-            _BarSlider.value = 1 - (float)DataManager.Player.ExpCount.Get() / (float)DataManager.Player.GetNextExp();
+            _BarSlider.value = 1 - (float)DataManager.Player.ExpCount.Get() / DataManager.Player.GetNextExp();
             _Exptext.text = DataManager.Player.ExpCount.Get() + "/" + (float)DataManager.Player.GetNextExp();
         }
 

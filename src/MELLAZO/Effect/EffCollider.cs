@@ -37,7 +37,7 @@ namespace MELLAZO.Effect
 		void OnCollisionEnter(Collision collision)
 		{
 			foreach (ContactPoint contact in collision.contacts) {
-				GameObject eff = Instantiate(EnterPrefab, contact.point, Quaternion.identity) as GameObject;
+				Instantiate(EnterPrefab, contact.point, Quaternion.identity);
 				break;
 			}
 		
@@ -56,7 +56,7 @@ namespace MELLAZO.Effect
 
 		void _TriggerEnter()
 		{
-			GameObject eff = Instantiate(EnterPrefab, transform.position, Quaternion.identity) as GameObject;
+			Instantiate(EnterPrefab, transform.position, Quaternion.identity);
 		
 			if (IsEnterDestroy) {
 				_IsDestroy = true;

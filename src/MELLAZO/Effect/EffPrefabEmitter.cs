@@ -26,7 +26,7 @@ namespace MELLAZO.Effect
 				// leftover time is dropped.
 				float num = Random.Range(EmitNum.x, EmitNum.y);
 				for (int i = 0; i < num; i++) {
-					GameObject eff = Instantiate(Prefab, transform.position + new Vector3(Random.Range(PosMin.x, PosMax.x), Random.Range(PosMin.y, PosMax.y), Random.Range(PosMin.z, PosMax.z)), Quaternion.identity) as GameObject;
+					Instantiate(Prefab, transform.position + new Vector3(Random.Range(PosMin.x, PosMax.x), Random.Range(PosMin.y, PosMax.y), Random.Range(PosMin.z, PosMax.z)), Quaternion.identity);
 				}
 			}
 		}
