@@ -631,7 +631,7 @@ public class Chr : MonoBehaviour, IActionSender
     // number.
     float fontScale = actor.StatusEff.Atk > 1.0f ? 2.5f : 1.0f;
     float scaleRate = actor.StatusEff.Atk > 1.0f ? 1.5f : 1.0f;
-    TextEffect.CreateGameView(((int)damage).ToString(), 1.5f * fontScale, Color.white, "font1", this.transform.position, scaleRate);
+    TextEffect.CreateGameView(((int)damage).ToString(), 1.5f * fontScale, Color.white, SpriteText3D.Font.Font1, this.transform.position, scaleRate);
 
     _Action.AddAction(Skills.Damage.Actions, this);
     

@@ -113,7 +113,7 @@ namespace MELLAZO.Text
 			float h = SIZE_H * scale;
 
 			float pos_start = 0;
-			if (Align == 0) {
+			if (Align == ALIGN_CENTER) {
 				// E.g. limit 10, scale 1: w = 0.01, pos_start = (-0.15 - 0.01) * 0.5 = -0.08.
 				pos_start = ((_Limit * w * 1.5f * -1) - w) * 0.5f;
 				if (str != null) {
@@ -202,7 +202,7 @@ namespace MELLAZO.Text
 				int ac = CODE_EMPTY;
 				if (text.Length > t) {
 					bool isOn = false;
-					if (Align == 1) {
+					if (Align == ALIGN_RIGHT) {
 						// Right alignment fills only the last text.Length slots, e.g. limit 8 and
 						// "42" use slots 6 and 7. Other modes start at slot 0 and drop characters
 						// past _Limit.
